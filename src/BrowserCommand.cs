@@ -1,0 +1,9 @@
+/*
+ * Declares a TreeItem subclass that adds no members.
+ */
+namespace TorroNor {
+	public class BrowserCommand : TreeItem{
+		public BrowserCommand() {
+		}
+	}
+}

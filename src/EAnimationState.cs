@@ -1,0 +1,10 @@
+namespace TorroNor
+{
+    public enum EAnimationState
+    {
+        NOT_ANIMATING,
+        INTRO,
+        MAIN_LOOP,
+        OUTRO
+    }
+}

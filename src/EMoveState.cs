@@ -1,0 +1,8 @@
+namespace TorroNor
+{
+	public enum EMoveState
+	{
+		MOVING,
+		STATIC
+	}
+}

@@ -1,0 +1,10 @@
+namespace TorroNor
+{
+    public enum EMovieState
+    {
+        NOT_PLAYING,
+        INTRO,
+        MAIN_LOOP,
+        OUTRO
+    }
+}

@@ -1,0 +1,12 @@
+namespace TorroNor
+{
+	public interface IHyperlinkCallback
+	{
+		void onHyperlinkEnter( string hyperlink );
+
+		void onHyperLinkActivated( string hyperlink );
+
+		void onHyperlinkLeave( string hyperlink );
+
+	}
+}
