@@ -220,7 +220,7 @@ namespace TorroNor
 		}
 		#region Reset and Update
 
-		public void update( int elapsedTime )
+		public override void update()
 		{
 
 			//emphasizing the button - advance the pulse

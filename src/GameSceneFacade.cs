@@ -212,8 +212,8 @@ public class GameSceneFacade : TreeItem
 			// also handed to the audio facade when one exists.
 			if (oneCamera.name == "Main Camera"){
 				mainCamera = (Camera)oneCamera;
-				if (AudioFacade.Instance != null)
-					AudioFacade.Instance.setMainCamera(mainCamera);
+				if (Facades<AudioFacade>.Instance != null)
+					Facades<AudioFacade>.Instance.setMainCamera(mainCamera);
 				break;
 			}
 		}
@@ -382,9 +382,9 @@ public class GameSceneFacade : TreeItem
 		foreach (TreeItem gameItem in gameItems.items){
 			GameItemReference oneGameItem = gameItem as GameItemReference;
 			GameItem gameItemScript = oneGameItem.Value.GameItem;
-			// Matches when the given type is the script's runtime type or derives from it; objects
+			// Matches when the script's runtime type is the given type or derives from it; objects
 			// without an OnSceneEvent handler are skipped silently through DontRequireReceiver.
-			if (gameItemScript.GetType().IsAssignableFrom(type)){
+			if (type.IsAssignableFrom(gameItemScript.GetType())){
 				gameItemScript.gameObject.SendMessage("OnSceneEvent", new GameSceneEvent(caller, eventType), SendMessageOptions.DontRequireReceiver );
 			}
 		}

@@ -104,6 +104,9 @@ namespace TorroNor
 					break;
 				}
 			}
+			// A query without a config pair boots from the bundled assets alone.
+			if(!hasUsedExternalConfig)
+				init2();
 		}
 		
 		/// <summary>
