@@ -89,6 +89,8 @@ namespace TorroNor{
 		public override void init ()
 		{
 			base.init ();
+			// The style read from the tree is the one the group falls back to when not animating.
+			staticGuiStyleName = guiStyleName;
 			
 			
 			// Only child items with ids "Intro", "MainLoop" and "Outro" are read; one lacking
@@ -116,6 +118,11 @@ namespace TorroNor{
 					}
 				}
 			}
+		}
+		
+		public override void init(string name, Rect containingBox, string labelText, string skinLocation, string guiStyleName){
+			base.init(name, containingBox, labelText, skinLocation, guiStyleName);
+			staticGuiStyleName = guiStyleName;
 		}
 		
 		/*
