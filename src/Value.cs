@@ -148,20 +148,20 @@ namespace TorroNor
             {
                 switch (type)
                 {
-                    case EType.TreeItem: 	_string = _treeItem.getPath();		        break;
+                    case EType.TreeItem: 	_string = _treeItem.getPath("", true);		        break;
                     case EType.Bool: 		_string = Convert.ToString(_bool);	        break;
                     case EType.Int: 		_string = Convert.ToString(_int);	        break;
                     case EType.Float: 		_string = Convert.ToString(_float);	        break;
                     case EType.DateTime: 	_string = Convert.ToString(_datetime.ToBinary());	break;
                     case EType.Color:
                                             StringBuilder sbc = new StringBuilder();
-                                            sbc.Append((int)(_vector4.x));
+                                            sbc.Append((int)(_vector4.x * 255));
                                             sbc.Append(",");
-                                            sbc.Append((int)(_vector4.y));
+                                            sbc.Append((int)(_vector4.y * 255));
                                             sbc.Append(",");
-                                            sbc.Append((int)(_vector4.z));
+                                            sbc.Append((int)(_vector4.z * 255));
                                             sbc.Append(",");
-                                            sbc.Append((int)(_vector4.w));
+                                            sbc.Append((int)(_vector4.w * 255));
                                             _string = sbc.ToString();
                                             break;
                     case EType.Vector2:
@@ -257,14 +257,14 @@ namespace TorroNor
 				{
 				case EType.Bool: 		return _bool;
 				case EType.Int: 		return _int != 0;
-				case EType.Float: 		return _float > -float.Epsilon && _float < float.Epsilon;
+				case EType.Float: 		return !(_float > -float.Epsilon && _float < float.Epsilon);
 				case EType.TreeItem: 	return _treeItem != null;
 				case EType.Color:       float mag = _vector4.sqrMagnitude; 
-										return mag > -float.Epsilon && mag < float.Epsilon;
+										return !(mag > -float.Epsilon && mag < float.Epsilon);
 				case EType.Vector2: 	float mag2 = _vector4.sqrMagnitude; 
-										return mag2 > -float.Epsilon && mag2 < float.Epsilon;
+										return !(mag2 > -float.Epsilon && mag2 < float.Epsilon);
 				case EType.Vector3: 	float mag3 = _vector4.sqrMagnitude; 
-										return mag3 > -float.Epsilon && mag3 < float.Epsilon;
+										return !(mag3 > -float.Epsilon && mag3 < float.Epsilon);
 				case EType.DateTime: 	return _datetime == System.DateTime.Now;
 				case EType.String:		
 										bool t = Boolean.TryParse(ToString(), out _bool ); 
