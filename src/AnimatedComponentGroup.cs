@@ -91,6 +91,11 @@ namespace TorroNor{
 			base.init ();
 			// The style read from the tree is the one the group falls back to when not animating.
 			staticGuiStyleName = guiStyleName;
+			// The frame rate comes from an fPS item when the tree has one; without any, the
+			// floor in changeFPS keeps the animation from advancing.
+			TreeItem fpsItem = getItem("fPS");
+			if (fpsItem != null) fPS = fpsItem.Value.Int;
+			changeFPS(fPS);
 			
 			
 			// Only child items with ids "Intro", "MainLoop" and "Outro" are read; one lacking
@@ -196,6 +201,8 @@ namespace TorroNor{
 		}
 		
 		public virtual void goToAndPlay(EAnimationState animToGoTo, int frame){
+			// Playing lifts a pause that goToAndStop set.
+			isAnimPaused = false;
 			switch (animToGoTo){
 				case EAnimationState.INTRO:
 					currentStripRect = introStripRect;
