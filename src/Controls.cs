@@ -62,7 +62,7 @@ namespace TorroNor{
 
 			// Check lastKeysDown for input keyUp
 			foreach(KeyCode key in lastKeysDown){
-				if(Input.GetKeyDown(key) == false){ // User removed key
+				if(Input.GetKey(key) == false){ // User removed key
 					callCallbackMethodsFor(key);
 				}
 			}
@@ -75,7 +75,7 @@ namespace TorroNor{
 			// Check keysTracked for input key down
 			if(Input.anyKey){
 				foreach(KeyCode key in keysTracked){
-					if(Input.GetKeyDown(key)){
+					if(Input.GetKey(key)){
 						lastKeysDown.Add(key);
 					}
 				}
