@@ -22,10 +22,10 @@ public class BootTests : GameTest
 	[Fact]
 	public void LocalisationFileThenInitXmlsAreFetchedInListOrderAndSignInAndAudioJoinTheBoot()
 	{
-		string d = DataTests.Dir();
-		string loc = DataTests.Write(d, "loc.xml", "<localisation><menu><title value=\"Hallo\"/></menu></localisation>");
-		string a = DataTests.Write(d, "a.xml", "<config><a value=\"[localisation.menu.title]\"/></config>");
-		string b = DataTests.Write(d, "b.xml", "<config><b value=\"[config.a]!\"/></config>");
+		string d = Dir();
+		string loc = Write(d, "loc.xml", "<localisation><menu><title value=\"Hallo\"/></menu></localisation>");
+		string a = Write(d, "a.xml", "<config><a value=\"[localisation.menu.title]\"/></config>");
+		string b = Write(d, "b.xml", "<config><b value=\"[config.a]!\"/></config>");
 		TestGame game = CreateGame(
 			string.Format(ScreenFacadeXml, "<menu type=\"TestScreen\"><title type=\"TorroNor.TextFieldSuperclass\" rect=\"10,20,200,30\"/></menu>"),
 			"<facades><webServiceFacade type=\"TorroNor.WebServiceFacade\"/><audioFacade type=\"TorroNor.AudioFacade\"/></facades>",
@@ -61,9 +61,9 @@ public class BootTests : GameTest
 	public void WebPlayerConfigParameterReplacesTheBundledConfig(int mode)
 	{
 		string xml = "<config><fromUrl/></config>";
-		string d = DataTests.Dir();
+		string d = Dir();
 		Application.isWebPlayer = true;
-		Application.srcValue = "http://host/game.unity3d?v=3&config=" + (mode == 0 ? xml : mode == 1 ? DataTests.Write(d, "c.xml", xml) : d + "/none.xml");
+		Application.srcValue = "http://host/game.unity3d?v=3&config=" + (mode == 0 ? xml : mode == 1 ? Write(d, "c.xml", xml) : d + "/none.xml");
 		TestGame game = Boot(string.Format(ScreenFacadeXml, ""), "<config><bundled/></config>");
 		Assert.Equal(mode != 2, game.Facades.getItem("config.fromUrl") != null);
 		Assert.Null(game.Facades.getItem("config.bundled"));

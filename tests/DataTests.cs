@@ -37,20 +37,6 @@ public class DataTests : GameTest
 {
 	const string SF = "<facades><screenFacade type=\"TorroNor.ScreenFacade\" update=\"update\"/></facades>";
 
-	internal static string Dir()
-	{
-		string d = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-		Directory.CreateDirectory(d);
-		return d;
-	}
-
-	internal static string Write(string dir, string name, string text)
-	{
-		string p = Path.Combine(dir, name);
-		File.WriteAllText(p, text);
-		return p;
-	}
-
 	// A bundle: a zip of (entry name, text) pairs.
 	static string Zip(string dir, string name, params string[] e)
 	{
@@ -59,15 +45,6 @@ public class DataTests : GameTest
 			for (int i = 0; i < e.Length; i += 2)
 				using (StreamWriter w = new StreamWriter(z.CreateEntry(e[i]).Open())) w.Write(e[i + 1]);
 		return p;
-	}
-
-	internal static string Logged(Action a)
-	{
-		StringWriter w = new StringWriter();
-		TextWriter old = Console.Out;
-		Console.SetOut(w);
-		try { a(); } finally { Console.SetOut(old); }
-		return w.ToString();
 	}
 
 	static TreeItem Item(string path) { return FacadeManager.Instance.getItem(path); }

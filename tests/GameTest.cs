@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -79,6 +80,30 @@ public abstract class GameTest
 	protected static Drawn Drawn(string text)
 	{
 		return Engine.DrawList.FirstOrDefault(d => d.text == text);
+	}
+
+	protected static string Dir()
+	{
+		string d = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+		Directory.CreateDirectory(d);
+		return d;
+	}
+
+	protected static string Write(string dir, string name, string text)
+	{
+		string p = Path.Combine(dir, name);
+		File.WriteAllText(p, text);
+		return p;
+	}
+
+	// What the action writes to the console.
+	protected static string Logged(Action a)
+	{
+		StringWriter w = new StringWriter();
+		TextWriter old = Console.Out;
+		Console.SetOut(w);
+		try { a(); } finally { Console.SetOut(old); }
+		return w.ToString();
 	}
 
 	// Clicks at a point given in GUI coordinates (top-left origin).

@@ -81,15 +81,6 @@ public class SceneTests : GameTest
 
 	static T Item<T>(string name) where T : GameItem { return (T)Scenes.getGameItemReference(name).Value.GameItem; }
 
-	static string Logged(Action a)
-	{
-		TextWriter old = System.Console.Out;
-		StringWriter w = new StringWriter();
-		System.Console.SetOut(w);
-		try { a(); } finally { System.Console.SetOut(old); }
-		return w.ToString();
-	}
-
 	static List<string> Hook()
 	{
 		List<string> events = new List<string>();

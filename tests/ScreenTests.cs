@@ -64,14 +64,6 @@ public class ScreenTests : GameTest
 		return s;
 	}
 
-	static string Log(Action a)
-	{
-		TextWriter old = Console.Out;
-		StringWriter w = new StringWriter();
-		Console.SetOut(w);
-		try { a(); } finally { Console.SetOut(old); }
-		return w.ToString();
-	}
 
 	// J12
 	[Fact]
@@ -105,7 +97,7 @@ public class ScreenTests : GameTest
 	{
 		Boot1(Tf("l", "L"));
 		Show();
-		Assert.Contains("[Error] Screen NOT FOUND - nope", Log(() => Sf.showScreen("nope")));
+		Assert.Contains("[Error] Screen NOT FOUND - nope", Logged(() => Sf.showScreen("nope")));
 		Sf.hideScreen("nope");
 		Assert.False(Sf.isShowing("nope"));
 		Sf.removeScreen("s");
@@ -157,7 +149,7 @@ public class ScreenTests : GameTest
 	}
 
 	[Fact]
-	public void ActionKeyPressesTheScreensActionButtonOnTheFrameAfterThePress()
+	public void ActionKeyPressesTheScreensActionButtonWhenTheKeyIsReleased()
 	{
 		TestScreen s = Boot1("");
 		Show();
@@ -252,7 +244,7 @@ public class ScreenTests : GameTest
 		Show();
 		Assert.Equal("Button", Drawn("Go").kind);
 		Click(20, 20);
-		Assert.Contains("plays once click", Log(Engine.RunFrame));
+		Assert.Contains("plays once click", Logged(Engine.RunFrame));
 		Assert.Same(b, hit);
 		Assert.Empty(s.pressed);
 	}
@@ -468,7 +460,7 @@ public class ScreenTests : GameTest
 		Engine.RunFrames(3);
 		Assert.NotEqual(first, Styled("loop").Single().rect);
 		a.addAnimation(Anim.INTRO, new Rect(0, 0, 50, 50), "thin", 2);
-		Assert.Contains("Divide by zero prevented", Log(() => a.goToAndPlay(Anim.INTRO, 1)));
+		Assert.Contains("Divide by zero prevented", Logged(() => a.goToAndPlay(Anim.INTRO, 1)));
 	}
 
 	// J20
@@ -512,7 +504,7 @@ public class ScreenTests : GameTest
 		MovieComponentGroup m = (MovieComponentGroup)s.getItem("m");
 		int done = 0;
 		m.addMovie(EMovieState.INTRO, "none", () => done++, 3);
-		Assert.Contains("[Warning] MovieTextureInfo: movie [none] not found", Log(() => Sf.showScreen("s")));
+		Assert.Contains("[Warning] MovieTextureInfo: movie [none] not found", Logged(() => Sf.showScreen("s")));
 		Engine.RunFrames(3);
 		Assert.Equal(0, done);
 		Engine.RunFrame();
