@@ -56,9 +56,9 @@ namespace TorroNor
 				GUI.BeginGroup( containingBox, labelText, guiStyleName );
 			else
 			{
+				GUI.BeginGroup( containingBox );
 				if( image != null )
 				{
-					GUI.BeginGroup( containingBox );
 					GUI.DrawTexture( new Rect( 0, 0, containingBox.width, containingBox.height ), image );
 				}
 			}

@@ -17,6 +17,7 @@ namespace TorroNor
 	        if( instance == null )
 	        {
 	            Debug.LogError( "" + typeof( T ).Name + " is null when registering" );
+	            return;
 	        }
 
 	        FacadeManager.Instance.Value.SetValue<T>( instance );

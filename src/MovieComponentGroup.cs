@@ -156,6 +156,7 @@ namespace TorroNor
 			// This is the only place where hiding through an outro clears isVisible, after the
 			// outro has played.
 			isVisible = false;
+			currentState = EMovieState.NOT_PLAYING; // At rest, so showing again plays the intro and loop
 			
 			outroMovie.stopMovie(); // Unloads the texture
 			

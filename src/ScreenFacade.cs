@@ -232,13 +232,10 @@ namespace TorroNor
 		
 		public void specialAction(string screenName, string specialAction)
 		{
-			foreach(TreeItem ti in items)
+			ScreenSuperclass screen = getItem(screenName) as ScreenSuperclass;
+			if(screen != null)
 			{
-				ScreenSuperclass ss = ti as ScreenSuperclass;
-				if(ss != null)
-				{
-					ss.specialAction(specialAction);
-				}
+				screen.specialAction(specialAction);
 			}
 		}
 		

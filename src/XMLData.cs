@@ -88,7 +88,7 @@ namespace TorroNor
 			string[] opts = pair[1].Split('&');// get the pairs
 			string[] kv;//for the key_value pair
 			foreach (string s in opts) {//iterate thru pairs
-				kv = s.Split('=');
+				kv = s.Split(new char[] {'='}, 2);// key before the first '=', the rest is the value
 				switch(kv[0]) {//switch on the key
 				case "config":
 					//we use this flag to ensure the internal config isn't used

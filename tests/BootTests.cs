@@ -52,7 +52,7 @@ public class BootTests : GameTest
 		Assert.NotNull(game.Facades.getItem("config.bundled"));
 	}
 
-	// J2: ?config=<xml> inline, ?config=path fetched, or a path that cannot be read; the bundled
+	// J2: ?config=<xml> inline (split at the first '=' only), ?config=path fetched, or a path that cannot be read; the bundled
 	// asset named "config" is skipped in each case, the other bundled xmls are not.
 	[Theory]
 	[InlineData(0)]
@@ -60,12 +60,12 @@ public class BootTests : GameTest
 	[InlineData(2)]
 	public void WebPlayerConfigParameterReplacesTheBundledConfig(int mode)
 	{
-		string xml = "<config><fromUrl/></config>";
+		string xml = "<config><fromUrl value=\"a=b\"/></config>";
 		string d = Dir();
 		Application.isWebPlayer = true;
 		Application.srcValue = "http://host/game.unity3d?v=3&config=" + (mode == 0 ? xml : mode == 1 ? Write(d, "c.xml", xml) : d + "/none.xml");
 		TestGame game = Boot(string.Format(ScreenFacadeXml, ""), "<config><bundled/></config>");
-		Assert.Equal(mode != 2, game.Facades.getItem("config.fromUrl") != null);
+		Assert.Equal(mode != 2 ? "a=b" : null, game.Facades.getItem("config.fromUrl")?.Value.String);
 		Assert.Null(game.Facades.getItem("config.bundled"));
 		Assert.NotNull(Facades<ScreenFacade>.Instance);
 	}

@@ -421,6 +421,8 @@ public class DataTests : GameTest
 		Facades<DataSink>.Register(a);
 		Facades<DataSink>.Register(b);
 		Assert.Same(b, Facades<DataSink>.Instance);
+		Assert.Contains("[Error] DataSink is null when registering", Logged(() => Facades<DataSink>.Register(null)));
+		Assert.Same(b, Facades<DataSink>.Instance);
 		Assert.Same(screens, Facades<TreeItem>.Instance);
 		Assert.Equal(new TreeItem[] { screens, b }, FacadeManager.Instance.Value.Items);
 	}

@@ -83,6 +83,7 @@ public class ScreenTests : GameTest
 		Assert.Empty(b.got);
 		Sf.specialAction("a", "wave");
 		Assert.Equal("wave", a.got.Last());
+		Assert.Empty(b.got);
 		d("showB"); d("hideA");
 		Engine.RunFrame();
 		Assert.False(Sf.isShowing("a"));
@@ -495,6 +496,10 @@ public class ScreenTests : GameTest
 		Assert.Equal(new[] { "INTRO", "MAIN_LOOP", "MAIN_LOOP", "OUTRO" }, calls);
 		Engine.RunFrame();
 		Assert.Empty(Engine.DrawList);
+		m.setVisiblity(true);
+		Engine.RunFrame();
+		Assert.Equal("intro", Engine.DrawList.Single().texture);
+		RunUntil(() => m.currentState == EMovieState.MAIN_LOOP);
 	}
 
 	[Fact]
@@ -525,6 +530,11 @@ public class ScreenTests : GameTest
 		Assert.Equal(new[] { "Texture", "Label" }, Kinds());
 		Assert.Equal("pic", Engine.DrawList[0].texture);
 		Assert.Equal(new Rect(20, 30, 200, 100), Engine.DrawList[0].rect);
+		Assert.Equal(new Rect(25, 35, 50, 10), Drawn("L").rect);
+
+		((ComponentGroup)s.getItem("g")).setImage(null);
+		Engine.RunFrame();
+		Assert.Equal(new[] { "Label" }, Kinds());
 		Assert.Equal(new Rect(25, 35, 50, 10), Drawn("L").rect);
 	}
 
