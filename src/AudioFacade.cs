@@ -146,8 +146,9 @@ namespace TorroNor {
 		}
 		
 		/// <summary>
-		/// Dispatches on the child "event" string, which must exist; StopMusic, StopAll and unknown
-		/// strings fall through with no action.
+		/// Dispatches on the child "event" string, which must exist; StopMusic stops the clip named by
+		/// the event's clipId, StopAll stops every source, and unknown strings fall through with no
+		/// action.
 		/// </summary>
 		public override void receiveEvent( TreeItem eventTreeItem ) {
 			
@@ -165,7 +166,10 @@ namespace TorroNor {
 					PlaySFX( eventTreeItem );
 					break;
 				case "StopMusic":
+					Stop( eventTreeItem );
+					break;
 				case "StopAll":
+					StopAll();
 					break;
 			}
 		}

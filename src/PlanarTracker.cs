@@ -66,13 +66,10 @@ namespace TorroNor
 		{
 			Vector2 currentVel = Vector2.zero;
 		
-			Vector2 lastPos = Vector2.zero;
+			Vector2 lastPos = previousPos.Peek(); // The first entry adds a zero step
 			foreach( Vector2 pos in previousPos  )
 			{
-				if (lastPos != Vector2.zero)
-				{
-					currentVel = currentVel + (pos - lastPos);
-				}
+				currentVel = currentVel + (pos - lastPos);
 				lastPos = pos;
 			}
 			
@@ -102,13 +99,13 @@ namespace TorroNor
 		
 		
 		/// <summary>
-		/// Example: (8,-3) with threshold 5 gives |8-(-3)| = 11, which passes, and x dominates, so
-		/// the result is (1,0). When the magnitudes are equal, the y branch is taken.
+		/// Example: (8,-3) with threshold 5 passes because |8| exceeds 5, and x dominates, so the
+		/// result is (1,0). When the magnitudes are equal, the y branch is taken.
 		/// </summary>
 		private static Vector2 calculateMostProminantDirection(Vector2 direction, float threshold)
 		{
 			
-			if ( Mathf.Abs(direction.x - direction.y) <= threshold) // Not enough movement
+			if ( Mathf.Abs(direction.x) <= threshold && Mathf.Abs(direction.y) <= threshold) // Not enough movement
 			{
 				return new Vector2(0,0);
 			}	

@@ -47,7 +47,8 @@ namespace TorroNor
 			System.Type type = null;
 			try
 			{
-				type = myPropertyInfo.GetValue(script, null).GetType();
+				myPropertyInfo.GetValue(script, null); // throws for an indexed property
+				type = myPropertyInfo.PropertyType;
 			}
 			catch (System.SystemException e)
 			{
@@ -102,7 +103,7 @@ namespace TorroNor
 				Debug.Log("Field [" + fieldInfoTreeItem.getId() + "] not found on MonoBehavior script [" + scriptId + "]");
 				return false;
 			}
-			System.Type type = myFieldInfo.GetValue(script).GetType();
+			System.Type type = myFieldInfo.FieldType;
 			switch (System.Type.GetTypeCode(type))
 			{
 				case System.TypeCode.Boolean:

@@ -29,6 +29,9 @@ public class TunedWidget : MonoBehaviour
 	public int count;
 	public float speed;
 	public bool Armed { get; set; }
+	public string Title { get; set; }
+	public DataWeapon weapon;
+	public int[] slots;
 }
 
 public class SceneTests : GameTest
@@ -97,7 +100,8 @@ public class SceneTests : GameTest
 	[Fact]
 	public void MusicAndEffectEventsPlayThroughTheMainCamera()
 	{
-		BootAudio("<events><Snd><music target=\"facades.audioFacade\" event=\"PlayMusic\" musicName=\"theme\"/><click target=\"facades.audioFacade\" event=\"PlaySFX\" SFXName=\"click\"/></Snd></events>");
+		BootAudio("<events><Snd><music target=\"facades.audioFacade\" event=\"PlayMusic\" musicName=\"theme\"/><click target=\"facades.audioFacade\" event=\"PlaySFX\" SFXName=\"click\"/>" +
+			"<stop target=\"facades.audioFacade\" event=\"StopMusic\" clipId=\"theme\"/><all target=\"facades.audioFacade\" event=\"StopAll\"/></Snd></events>");
 
 		string log = Logged(() => { Send("Snd.music"); Send("Snd.click"); });
 
@@ -106,6 +110,12 @@ public class SceneTests : GameTest
 		Assert.True(music.isPlaying && music.loop);
 		Assert.Equal("theme", music.clip.name);
 		Assert.Contains("Main Camera plays once click at volume 0.5", log);
+
+		Send("Snd.stop");
+		Assert.False(music.isPlaying);
+		Audio.PlayNewSecondaryClip("rain", true);
+		Send("Snd.all");
+		Assert.Null(Scenes.getMainCamera().transform.FindChild("Secondary Audio Source [rain]"));
 	}
 
 	[Fact]
@@ -313,7 +323,7 @@ public class SceneTests : GameTest
 	[Fact]
 	public void TreeItemToMonoAddsTheScriptAndSetsElementsButNotAttributes()
 	{
-		Boot(string.Format(ScreenFacadeXml, ""), "<config><scripts><TunedWidget speed=\"9\"><label value=\"Hi\"/><count value=\"3\"/><Armed value=\"true\"/></TunedWidget><NoSuchScript/></scripts></config>");
+		Boot(string.Format(ScreenFacadeXml, ""), "<config><scripts><TunedWidget speed=\"9\"><label value=\"Hi\"/><count value=\"3\"/><Armed value=\"true\"/><Title value=\"Boss\"/><weapon value=\"axe:DataWeapon\"/></TunedWidget><NoSuchScript/></scripts></config>");
 		TreeItem info = FacadeManager.Instance.getItem("config.scripts.TunedWidget");
 		GameObject go = new GameObject("w");
 
@@ -322,6 +332,8 @@ public class SceneTests : GameTest
 		Assert.Equal("Hi", w.label);
 		Assert.Equal(3, w.count);
 		Assert.True(w.Armed);
+		Assert.Equal("Boss", w.Title);
+		Assert.Equal("axe", w.weapon.name);
 		Assert.Equal(0, w.speed);
 
 		TreeItemToMono.createMonoBehaviorOnObjectFromTreeItem(go, info);
@@ -334,17 +346,25 @@ public class SceneTests : GameTest
 
 	// J29
 	[Fact]
-	public void CreateObjectInstantiatesACopyWithItsComponents()
+	public void CreateObjectInstantiatesACopyWithItsComponentsAndChildren()
 	{
 		TestGame g = BootAudio();
 		GameObject go = new GameObject("Crate");
 		go.AddComponent<TunedWidget>().count = 4;
+		go.GetComponent<TunedWidget>().slots = new[] { 1, 2 };
+		GameObject lid = new GameObject("Lid");
+		lid.transform.parent = go.transform;
+		lid.AddComponent<TunedWidget>().count = 7;
 
 		GameObject copy = (GameObject)g.createObject(go);
+		copy.GetComponent<TunedWidget>().slots[0] = 9;
 
 		Assert.Equal("Crate(Clone)", copy.name);
 		Assert.Equal(4, copy.GetComponent<TunedWidget>().count);
 		Assert.NotSame(go.GetComponent<TunedWidget>(), copy.GetComponent<TunedWidget>());
+		Assert.Equal(1, go.GetComponent<TunedWidget>().slots[0]);
+		Assert.Equal(7, copy.transform.FindChild("Lid").GetComponent<TunedWidget>().count);
+		Assert.NotSame(lid.transform, copy.transform.FindChild("Lid"));
 	}
 
 	// J30
@@ -394,7 +414,7 @@ public class SceneTests : GameTest
 		Assert.Equal(Vector2.zero, s.getMostProminantPositionDirection());
 		Assert.Equal(new Vector2(1, 0), s.getDecimalPositionDirection());
 		s.update(new Vector2(14, 6));
-		Assert.Equal(new Vector2(0, -1), s.getMostProminantPositionDirection());
+		Assert.Equal(Vector2.zero, s.getMostProminantPositionDirection());
 		Assert.Equal(new Vector2(0.5f, -0.5f), s.getDecimalPositionDirection());
 		Assert.Equal(new Vector2(2, -2), s.getAverageVelocity());
 		Assert.Equal(new Vector2(0.5f, -0.5f), s.getDecimalVelocityDirection());
@@ -402,6 +422,12 @@ public class SceneTests : GameTest
 		s.stationaryVelocityThreshold = 5;
 		Assert.Equal(Vector2.zero, s.getDecimalPositionDirection());
 		Assert.Equal(Vector2.zero, s.getDecimalVelocityDirection());
+
+		PlanarTracker z = new PlanarTracker("z", Vector2.zero, 3);
+		z.update(new Vector2(4, 0));
+		z.update(new Vector2(40, 36));
+		Assert.Equal(new Vector2(1, 0), z.getMostProminantPositionDirection());
+		Assert.Equal(new Vector2(20, 18), z.getAverageVelocity());
 	}
 
 	// J32

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -45,7 +46,8 @@ namespace UnityEngine
 			if (gameObject != null) gameObject.keepOnLoad = true;
 		}
 
-		// A GameObject is copied with its components; any other object is copied field by field.
+		// A GameObject is copied with its components and children; any other object is copied field by
+		// field.
 		public static Object Instantiate(Object original)
 		{
 			GameObject source = original as GameObject;
@@ -55,13 +57,28 @@ namespace UnityEngine
 				copy.name = original.name + "(Clone)";
 				return copy;
 			}
-			GameObject clone = new GameObject(source.name + "(Clone)");
+			return Copy(source, source.name + "(Clone)", null);
+		}
+
+		// Like the engine's serializer, public array fields come out as new arrays.
+		static GameObject Copy(GameObject source, string name, Transform parent)
+		{
+			GameObject clone = new GameObject(name);
 			clone.tag = source.tag;
+			clone.transform.parent = parent;
 			clone.transform.localPosition = source.transform.localPosition;
 			foreach (Component component in source.components.ToArray())
 			{
-				if (!(component is Transform)) clone.Attach((Component)component.MemberwiseClone());
+				if (component is Transform) continue;
+				Component copy = (Component)component.MemberwiseClone();
+				foreach (FieldInfo field in copy.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+				{
+					Array array = field.GetValue(copy) as Array;
+					if (array != null) field.SetValue(copy, array.Clone());
+				}
+				clone.Attach(copy);
 			}
+			foreach (Transform child in source.transform.children.ToArray()) Copy(child.gameObject, child.name, clone.transform);
 			return clone;
 		}
 
