@@ -52,8 +52,9 @@ public class BootTests : GameTest
 		Assert.NotNull(game.Facades.getItem("config.bundled"));
 	}
 
-	// J2: ?config=<xml> inline (split at the first '=' only), ?config=path fetched, or a path that cannot be read; the bundled
-	// asset named "config" is skipped in each case, the other bundled xmls are not.
+	// J2: ?config=<xml> inline (split at the first '=' only), ?config=path fetched, or a path that
+	// cannot be read; the bundled asset named "config" is skipped in each case, the other bundled
+	// xmls are not.
 	[Theory]
 	[InlineData(0)]
 	[InlineData(1)]
