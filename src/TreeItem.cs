@@ -495,10 +495,13 @@ namespace TorroNor{
 
 			// already in the tree 
 			if ( item != existingItemNode.Value ){
+				if ( item.numItems == 0 ){
+					existingItemNode.Value._val.copyFieldsFrom( item._val );
+				}
 				mergeItems( item._items, existingItemNode.Value );
 			}
 			
-			return item;
+			return existingItemNode.Value;
 		}
 
 		/*------------------------------------------------------------------------------*/
@@ -661,7 +664,7 @@ namespace TorroNor{
 				return;
 			}
 
-			foreach( UpdatePair up in updateMethods ){
+			foreach( UpdatePair up in updateMethods.ToArray() ){ // a copy, so an update method may add or remove update methods
 				up.methodToCall.Invoke( up.itemToUpdate, new object[]{} );
 			}
 		}
@@ -795,7 +798,7 @@ namespace TorroNor{
 			
 			// splice off event name
 			string[] path = eventPath.Split('.');
-			eventPath = eventPath.Replace( ("." + path[path.Length-1]), "" );
+			eventPath = eventPath.Substring( 0, eventPath.LastIndexOf('.') );
 			string eventTreeItemId = path[path.Length-1];
 			
 			

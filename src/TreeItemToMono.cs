@@ -63,13 +63,13 @@ namespace TorroNor
 					return true;
 				case System.TypeCode.String:
 				case System.TypeCode.Char:
-					myPropertyInfo.SetValue(script, propertyInfoTreeItem.Value.String, null);
+					myPropertyInfo.SetValue(script, System.Convert.ChangeType(propertyInfoTreeItem.Value.String, type), null);
 					Debug.Log("Field [" + propertyInfoTreeItem.getId() + "] was set on MonoBehavior script [" + scriptId + "]");
 					return true;
 				case System.TypeCode.Single:
 				case System.TypeCode.Double:
 				case System.TypeCode.Decimal:
-					myPropertyInfo.SetValue(script, propertyInfoTreeItem.Value.Float, null);
+					myPropertyInfo.SetValue(script, System.Convert.ChangeType(propertyInfoTreeItem.Value.Float, type), null);
 					Debug.Log("Field [" + propertyInfoTreeItem.getId() + "] was set on MonoBehavior script [" + scriptId + "]");
 					return true;
 				case System.TypeCode.SByte:
@@ -78,7 +78,7 @@ namespace TorroNor
 				case System.TypeCode.UInt16:
 				case System.TypeCode.Int32:
 				case System.TypeCode.UInt32:
-					myPropertyInfo.SetValue(script, propertyInfoTreeItem.Value.Int, null);
+					myPropertyInfo.SetValue(script, System.Convert.ChangeType(propertyInfoTreeItem.Value.Int, type), null);
 					Debug.Log("Field [" + propertyInfoTreeItem.getId() + "] was set on MonoBehavior script [" + scriptId + "]");
 					return true;
 				default:
@@ -112,13 +112,13 @@ namespace TorroNor
 					return true;
 				case System.TypeCode.String:
 				case System.TypeCode.Char:
-					myFieldInfo.SetValue(script, fieldInfoTreeItem.Value.String);
+					myFieldInfo.SetValue(script, System.Convert.ChangeType(fieldInfoTreeItem.Value.String, type));
 					Debug.Log("Field [" + fieldInfoTreeItem.getId() + "] was set on MonoBehavior script [" + scriptId + "]");
 					return true;
 				case System.TypeCode.Single:
 				case System.TypeCode.Double:
 				case System.TypeCode.Decimal:
-					myFieldInfo.SetValue(script, fieldInfoTreeItem.Value.Float);
+					myFieldInfo.SetValue(script, System.Convert.ChangeType(fieldInfoTreeItem.Value.Float, type));
 					Debug.Log("Field [" + fieldInfoTreeItem.getId() + "] was set on MonoBehavior script [" + scriptId + "]");
 					return true;
 				case System.TypeCode.SByte:
@@ -127,7 +127,7 @@ namespace TorroNor
 				case System.TypeCode.UInt16:
 				case System.TypeCode.Int32:
 				case System.TypeCode.UInt32:
-					myFieldInfo.SetValue(script, fieldInfoTreeItem.Value.Int);
+					myFieldInfo.SetValue(script, System.Convert.ChangeType(fieldInfoTreeItem.Value.Int, type));
 					Debug.Log("Field [" + fieldInfoTreeItem.getId() + "] was set on MonoBehavior script [" + scriptId + "]");
 					return true;
 				default:

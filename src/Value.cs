@@ -68,8 +68,9 @@ namespace TorroNor
             {
                 var list = new List<TreeItem>();
                 if (otherTypes != null)
-                    foreach (TreeItem ti in otherTypes)
-                        list.Add(ti);
+                    foreach (object ti in otherTypes)
+                        if (ti is TreeItem)
+                            list.Add((TreeItem)ti);
                 if (otherTypes != null && list != null)
                     return list;
 				else
@@ -99,6 +100,7 @@ namespace TorroNor
 			case EType.Vector4:  		this._vector4 			= valueToCopyFrom._vector4; 		break;
 			case EType.Rect:  			this._vector4 			= valueToCopyFrom._vector4; 		break;
 			}
+			this.dirtyString = type != EType.String; // other types rebuild their string from the copied field
 			
             if (valueToCopyFrom.otherTypes != null && valueToCopyFrom.otherTypes.Count > 0)
             {

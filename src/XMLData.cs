@@ -368,8 +368,8 @@ namespace TorroNor
 			// A null or empty path yields an item named "blank" without reading anything.
 			if (xmlPath == null || xmlPath.Length == 0)
 				return TreeItem.createTreeItem("blank");
-			XmlTextReader xmlReader  = new XmlTextReader (xmlPath);
-			return getXMLStreamAsTreeItem (xmlReader);
+			using (XmlTextReader xmlReader  = new XmlTextReader (xmlPath))
+				return getXMLStreamAsTreeItem (xmlReader);
 		}
 	
 		/// <summary>
@@ -509,6 +509,8 @@ namespace TorroNor
 						string obj = item.Value.String;
 						// Replace rewrites every occurrence of the token at once.
 						baseString = baseString.Replace (substring, obj);
+						if (obj.Length == 0)
+							fromIndex--; // the next token now starts where this one did
 					} else {
 						Debug.Log ("NOT FOUND: " + replacetext);
 					}

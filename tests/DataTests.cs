@@ -15,6 +15,7 @@ public class DataSink : TreeItem
 	public List<string> got = new List<string>();
 	public TreeItem last;
 	public void tick() { ticks++; }
+	public void tickOnce() { ticks++; updateMethodName = ""; }
 	public override void receiveEvent(TreeItem e) { got.Add(e.getId()); last = e; }
 	public void onHit(TreeItem e) { got.Add("onHit:" + e.getId()); }
 }
@@ -230,7 +231,9 @@ public class DataTests : GameTest
 		Assert.Equal("x(y,y(z),s)", x.getSerial());
 		Assert.Equal("config.x.s", x.getItem("s").getPath("", true));
 
+		x.Value.Int = 5;
 		TreeItem clone = x.getClone();
+		Assert.Equal("5", clone.Value.String);
 		Assert.Same(x.parent, clone.parent);
 		Assert.IsType<ScreenFacade>(clone.getItem("s"));
 		clone.getItem("y").Value.String = "changed";
@@ -346,12 +349,13 @@ public class DataTests : GameTest
 	public void UpdateMethodsRunOncePerFrameAfterBootUntilCleared()
 	{
 		string loc = Write(Dir(), "l.xml", "<localisation/>");
-		Boot(SF, "<facades><sink type=\"DataSink\" update=\"tick\"/></facades>",
+		Boot(SF, "<facades><sink type=\"DataSink\" update=\"tick\"/><once type=\"DataSink\" update=\"tickOnce\"/></facades>",
 			"<config><fileLocation><localisation value=\"" + loc + "\"/></fileLocation></config>");
 		DataSink sink = (DataSink)Item("facades.sink");
 		Assert.Equal(0, sink.ticks);
 		Engine.RunFrames(3);
 		Assert.Equal(3, sink.ticks);
+		Assert.Equal(1, ((DataSink)Item("facades.once")).ticks);
 		sink.updateMethodName = "";
 		Engine.RunFrames(2);
 		Assert.Equal(3, sink.ticks);
@@ -424,6 +428,7 @@ public class DataTests : GameTest
 		Assert.Contains("[Error] DataSink is null when registering", Logged(() => Facades<DataSink>.Register(null)));
 		Assert.Same(b, Facades<DataSink>.Instance);
 		Assert.Same(screens, Facades<TreeItem>.Instance);
+		FacadeManager.Instance.Value.GameObject = new GameObject("g");
 		Assert.Equal(new TreeItem[] { screens, b }, FacadeManager.Instance.Value.Items);
 	}
 }

@@ -32,6 +32,10 @@ public class TunedWidget : MonoBehaviour
 	public string Title { get; set; }
 	public DataWeapon weapon;
 	public int[] slots;
+	public byte level;
+	public char grade;
+	public decimal price;
+	public short Rank { get; set; }
 }
 
 public class SceneTests : GameTest
@@ -323,7 +327,7 @@ public class SceneTests : GameTest
 	[Fact]
 	public void TreeItemToMonoAddsTheScriptAndSetsElementsButNotAttributes()
 	{
-		Boot(string.Format(ScreenFacadeXml, ""), "<config><scripts><TunedWidget speed=\"9\"><label value=\"Hi\"/><count value=\"3\"/><Armed value=\"true\"/><Title value=\"Boss\"/><weapon value=\"axe:DataWeapon\"/></TunedWidget><NoSuchScript/></scripts></config>");
+		Boot(string.Format(ScreenFacadeXml, ""), "<config><scripts><TunedWidget speed=\"9\"><label value=\"Hi\"/><count value=\"3\"/><Armed value=\"true\"/><Title value=\"Boss\"/><weapon value=\"axe:DataWeapon\"/><level value=\"7\"/><grade value=\"A\"/><price value=\"2.5\"/><Rank value=\"4\"/></TunedWidget><NoSuchScript/></scripts></config>");
 		TreeItem info = FacadeManager.Instance.getItem("config.scripts.TunedWidget");
 		GameObject go = new GameObject("w");
 
@@ -334,6 +338,10 @@ public class SceneTests : GameTest
 		Assert.True(w.Armed);
 		Assert.Equal("Boss", w.Title);
 		Assert.Equal("axe", w.weapon.name);
+		Assert.Equal(7, w.level);
+		Assert.Equal('A', w.grade);
+		Assert.Equal(2.5m, w.price);
+		Assert.Equal(4, w.Rank);
 		Assert.Equal(0, w.speed);
 
 		TreeItemToMono.createMonoBehaviorOnObjectFromTreeItem(go, info);
