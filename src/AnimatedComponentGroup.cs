@@ -512,12 +512,12 @@ namespace TorroNor{
 			//and cannot update this fast enough.
 			if (animTimer - animSpeed >= animSpeed){
 				// Catches up when more than one frame duration has passed: with animSpeed 0.1 and
-				// animTimer 0.35 the loop adds three frames and leaves 0.05, and the increment
-				// below adds a fourth.
+				// animTimer 0.35 the loop adds two frames and leaves 0.15, and the increment
+				// below adds the third.
 				do{
 					animCurrentFrame++;
 					animTimer-=animSpeed;
-				}while (animTimer >= animSpeed);
+				}while (animTimer - animSpeed >= animSpeed);
 			}
 			
 			// The state is cleared before the completion method runs, so the chained start methods

@@ -173,7 +173,7 @@ namespace TorroNor{
 			if(!isLocked){
 				if(doShowList){
 					if(GUI.Button(containingBox, labelText, activeButtonStyle)){
-						doShowList = true;
+						doShowList = false;
 					}
 				}
 				else if(GUI.Button(containingBox, labelText, guiStyleName)){

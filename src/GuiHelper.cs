@@ -10,8 +10,8 @@ namespace TorroNor {
 	public static class GuiHelper {
 		
 		/// <summary>
-		/// Shared by all color calls; a color change rebuilds it, so alternating colors create a
-		/// new texture on every call.
+		/// Shared by all color calls; a color change destroys it and builds a new one, so
+		/// alternating colors create a new texture on every call.
 		/// </summary>
 		private static Texture2D _coloredLineTexture;
 		private static Color _coloredLineColor;
@@ -26,6 +26,7 @@ namespace TorroNor {
 		public static void DrawLine(Vector2 lineStart, Vector2 lineEnd, Color color, int thickness) {
 	        if (_coloredLineTexture == null || _coloredLineColor != color) {
 	 			_coloredLineColor = color;
+	            if (_coloredLineTexture != null) Object.Destroy(_coloredLineTexture); // the old colour's texture is not used again
 	            _coloredLineTexture = new Texture2D(1, 1);
 	            _coloredLineTexture.SetPixel(0, 0, _coloredLineColor);
 	            _coloredLineTexture.wrapMode = TextureWrapMode.Repeat;
@@ -44,7 +45,7 @@ namespace TorroNor {
 	        // Atan covers only -90 to 90 degrees, so left-pointing lines get 180 added: from (0,0)
 	        // to (-10,0) gives 0, then 180. A vertical line divides by zero, which gives infinity
 	        // and an angle of plus or minus 90.
-	        var angle = Mathf.Rad2Deg * Mathf.Atan(diff.y / diff.x); // angle in degrees
+	        var angle = diff.x == 0 && diff.y == 0 ? 0 : Mathf.Rad2Deg * Mathf.Atan(diff.y / diff.x); // angle in degrees, 0 for a zero-length line
 	 
 	        if (diff.x < 0) {
 	            angle += 180.0f;
@@ -80,7 +81,7 @@ namespace TorroNor {
 	 
 	        var diff = lineEnd - lineStart;
 	 
-	        var angle = Mathf.Rad2Deg * Mathf.Atan(diff.y / diff.x); // angle in degrees
+	        var angle = diff.x == 0 && diff.y == 0 ? 0 : Mathf.Rad2Deg * Mathf.Atan(diff.y / diff.x); // angle in degrees, 0 for a zero-length line
 	 
 	        if (diff.x < 0) {
 	            angle += 180.0f;

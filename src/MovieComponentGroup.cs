@@ -3,7 +3,7 @@
  * starts the intro if one was added; the children stay hidden until introComplete reveals them and
  * moves on to the main loop, which restarts itself each time it finishes. Without an intro, the
  * children show at once and the loop starts directly. Hiding a group that has an outro plays the
- * outro over hidden children, and isVisible is cleared only when outroComplete fires. Each phase's
+ * outro over hidden children, and isVisible is cleared when outroComplete fires. Each phase's
  * callback from addMovie runs at the end of that phase.
  */
 using UnityEngine;
@@ -177,7 +177,8 @@ namespace TorroNor
 			
 			
 			// Hiding a visible group either hands off to the outro, which leaves isVisible true so
-			// the outro keeps drawing, or stops the loop movie and hides the children at once.
+			// the outro keeps drawing, or stops the loop movie and hides itself and the children at
+			// once.
 			if (isVisible && !isShowing) // Hiding the component?
 			{	
 				if (hasOutro) 
@@ -192,6 +193,7 @@ namespace TorroNor
 				
 				// Now internally hide
 				currentState = EMovieState.NOT_PLAYING;
+				isVisible = false;
 				
 				// Looping through all child objects
 				foreach (DisplayObject dispObj in displayChildren)

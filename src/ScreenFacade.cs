@@ -160,6 +160,12 @@ namespace TorroNor
 			{
 				showScreen(screenName);
 			}
+			else
+			{
+				// No screen transition is run: the screen is shown at once and the request reported
+				Debug.LogWarning("Screen transition [" + transitionName + "] is not supported; showing [" + screenName + "] without it");
+				showScreen(screenName);
+			}
 		}
 		
 		public virtual ButtonSuperclass getButtonOver()

@@ -425,36 +425,37 @@ namespace TorroNor
 		
 		/// <summary>
 		/// These handlers run from the Controls callbacks registered by the property setters. Each
-		/// one checks for null because the property may have been set to null after registration.
+		/// one acts only while the screen is visible, and checks for null because the property may
+		/// have been set to null after registration.
 		/// </summary>
 		public virtual void onAction()
 		{
-			if (actionBtn != null) onButtonPress(actionBtn );
+			if (isVisible && actionBtn != null) onButtonPress(actionBtn );
 		}
 		
 		public virtual void onAltAction()
 		{
-			if (altActionBtn != null) onButtonPress(altActionBtn );
+			if (isVisible && altActionBtn != null) onButtonPress(altActionBtn );
 		}
 
 		public virtual void onForward()
 		{
-			if (forwardBtn != null) onButtonPress(forwardBtn);
+			if (isVisible && forwardBtn != null) onButtonPress(forwardBtn);
 		}
 	
 		public virtual void onBackward()
 		{
-			if (backwardBtn != null) onButtonPress(backwardBtn);
+			if (isVisible && backwardBtn != null) onButtonPress(backwardBtn);
 		}
 	
 		public virtual void onRight()
 		{
-			if (rightBtn != null) onButtonPress(rightBtn);
+			if (isVisible && rightBtn != null) onButtonPress(rightBtn);
 		}
 	
 		public virtual void onLeft() 
 		{
-			if (leftBtn != null) onButtonPress(leftBtn);
+			if (isVisible && leftBtn != null) onButtonPress(leftBtn);
 		}
 		
 		public virtual void onGUI()

@@ -38,7 +38,7 @@ namespace TorroNor
 					}
 				}
 				
-				if (gSkin == null)
+				if (gSkin == null && skinPath.Length == 0)
 				{
 					gSkin = GUI.skin; // Default, use the current Unity skin
 				}
@@ -51,7 +51,7 @@ namespace TorroNor
 			// restored after the label, so later controls keep their alpha.
 			if (currentAlpha != c.a) setGUIAlpha(currentAlpha); // Change the GUI alpha before drawing this item
 			
-			GUI.skin = gSkin;
+			if (gSkin != null) GUI.skin = gSkin; // else the skin at skinPath is not ready yet: draw in the current skin
 			
 			
 			

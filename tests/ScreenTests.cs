@@ -70,7 +70,7 @@ public class ScreenTests : GameTest
 	public void ScreenEventsShowHideHideAllResizeAndPassOthersOnlyToVisibleScreens()
 	{
 		Boot(string.Format(ScreenFacadeXml, "<a type=\"ScreenTestsScreen\">" + Tf("l", "A") + "</a><b type=\"ScreenTestsScreen\"/>"),
-			"<events><Ui>" + Ev("showA", "showScreen", "a") + Ev("showB", "showScreen", "b") + Ev("hideA", "hideScreen", "a") +
+			"<events><Ui>" + Ev("showA", "showScreen", "a") + Ev("showB", "showScreen\" transition=\"fade", "b") + Ev("hideA", "hideScreen", "a") +
 			Ev("all", "hideAll") + Ev("poke", "poke") + Ev("size", "resize") + "</Ui></events>");
 		ScreenTestsScreen a = (ScreenTestsScreen)Sf["a"], b = (ScreenTestsScreen)Sf["b"];
 		Action<string> d = e => FacadeManager.Instance.dispatchEvent("Ui." + e);
@@ -161,6 +161,13 @@ public class ScreenTests : GameTest
 		Input.ReleaseKey(KeyCode.Return);
 		Engine.RunFrame();
 		Assert.Equal(new[] { "ok" }, s.pressed);
+		s.hideScreen();
+		Input.PressKey(KeyCode.Return);
+		Engine.RunFrame();
+		Input.ReleaseKey(KeyCode.Return);
+		Engine.RunFrame();
+		Assert.Single(s.pressed);
+		s.showScreen();
 		s.ActionButton = null;
 		Input.PressKey(KeyCode.Space);
 		Engine.RunFrames(3);
@@ -304,7 +311,7 @@ public class ScreenTests : GameTest
 	[Fact]
 	public void LabelDrawsInItsStyleAtItsOwnAlphaAndRestoresTheGuiAlpha()
 	{
-		TestScreen s = Boot1(Tf("a", "A", "1,2,30,40", "st"));
+		TestScreen s = Boot1(Tf("a", "A", "1,2,30,40", "st") + "<b type=\"TorroNor.TextFieldSuperclass\" rect=\"0,0,9,9\" labelText=\"B\" skinPath=\"skins.late\"/>");
 		((DisplayObject)s.getItem("a")).currentAlpha = 0.25f;
 		Show();
 		Drawn a = Drawn("A");
@@ -313,6 +320,10 @@ public class ScreenTests : GameTest
 		Assert.Equal(new Rect(1, 2, 30, 40), a.rect);
 		Assert.Equal(0.25f, a.alpha);
 		Assert.Equal(1f, GUI.color.a);
+		GUISkin late = new GUISkin();
+		FacadeManager.Instance.getItem("skins.late", TreeItem.CreationMode.CreateIfNotExist).Value.GUISkin = late;
+		Engine.RunFrame();
+		Assert.Same(late, GUI.skin);
 	}
 
 	// J17
@@ -518,6 +529,9 @@ public class ScreenTests : GameTest
 		Engine.RunFrame();
 		Assert.Equal("ms", Engine.DrawList[0].style);
 		Assert.NotNull(Drawn("Cap"));
+		m.setVisiblity(false);
+		Engine.RunFrame();
+		Assert.Empty(Engine.DrawList);
 	}
 
 	// J21
@@ -545,6 +559,10 @@ public class ScreenTests : GameTest
 		GuiHelper.DrawLine(new Vector2(10, 20), new Vector2(13, 24), Color.black, 3);
 		GuiHelper.DrawLine(new Vector2(10, 20), new Vector2(0, 20), Color.white, 0);
 		GuiHelper.DrawLine(new Vector2(0, 0), new Vector2(0, 7), Color.white);
+		Texture2D white = (Texture2D)typeof(GuiHelper).GetField("_coloredLineTexture", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+		GuiHelper.DrawLine(new Vector2(5, 5), new Vector2(5, 5), Color.black);
+		GuiHelper.DrawLine(new Vector2(5, 5), new Vector2(5, 5), Tex("dash", 4, 2));
+		Assert.True(white == null);
 		GUI.Label(new Rect(0, 0, 1, 1), "after", "label");
 		Drawn[] d = Engine.DrawList.ToArray();
 		Assert.Equal(new Rect(10, 19, 5, 3), d[0].rect);
@@ -553,6 +571,7 @@ public class ScreenTests : GameTest
 		Assert.Equal(180f, d[1].rotation);
 		Assert.Equal(90f, d[2].rotation, 3);
 		Assert.Equal(0f, d[3].rotation);
+		Assert.Equal(0f, d[4].rotation);
 	}
 
 	[Fact]
