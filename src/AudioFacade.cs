@@ -177,7 +177,7 @@ namespace TorroNor {
 
 		/// <summary>
 		/// Clamps to the range 0.02 to 1 before saving, so -1 becomes 0.02 and 1.5 becomes 1; the
-		/// stored music volume stays nonzero for the division in PlaySFX.
+		/// stored music volume, which an effects source is bound at, stays nonzero.
 		/// </summary>
 		public void setMusicVolume( float volume ) {
 			
@@ -303,8 +303,8 @@ namespace TorroNor {
 
 		public void setPrimaryAudioSource( AudioSource audioSource ) {
 			primaryAudioSource = audioSource;
-			// The effects source starts at the music volume; PlaySFX divides by musicVolume to
-			// cancel this out.
+			// The effects source starts at the music volume; PlaySFX divides by the source's volume
+			// to cancel this out.
 			primaryAudioSource.volume = musicVolume;
 			primaryAudioSource.loop = false;
 		}
@@ -457,10 +457,9 @@ namespace TorroNor {
 		public void PlaySFX( AudioClip sfx ) {
 			
 			
-			// Same compensation as setSFXClipOn, but using musicVolume, the value the effects
-			// source was given when bound: music 0.5 and sfx 0.8 give a scale of 1.6, heard as
-			// 0.8.
-			float sfxVol = (musicVolume == 0)? 0 : ( 1 / musicVolume ) * sfxVolume;
+			// Same compensation as setSFXClipOn, using the effects source's volume, which it was
+			// given when bound: a source at 0.5 and sfx 0.8 give a scale of 1.6, heard as 0.8.
+			float sfxVol = (primaryAudioSource.volume == 0)? 0 : ( 1 / primaryAudioSource.volume ) * sfxVolume;
 			primaryAudioSource.PlayOneShot( sfx, sfxVol );
 			
 		}

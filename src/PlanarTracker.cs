@@ -73,7 +73,7 @@ namespace TorroNor
 				lastPos = pos;
 			}
 			
-			return currentVel / (previousPos.Count-1); // Number of differences is one less than the number of entries
+			return previousPos.Count > 1 ? currentVel / (previousPos.Count-1) : currentVel; // Number of differences is one less than the number of entries; none before the first update
 		}
 		
 		public Vector2 getDistanceFromStart()

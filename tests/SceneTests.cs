@@ -135,7 +135,7 @@ public class SceneTests : GameTest
 		Assert.Equal(1, MusicSource().volume);
 		Audio.musicVolume = -1;
 		Assert.Equal(0.02f, MusicSource().volume);
-		Audio.musicVolume = 0.5f;
+		Audio.musicVolume = 0.4f;
 		Audio.sfxVolume = 0.8f;
 		Assert.Contains("plays once click at volume 0.8", Logged(() => Audio.PlaySFX("click")));
 	}
@@ -432,6 +432,7 @@ public class SceneTests : GameTest
 		Assert.Equal(Vector2.zero, s.getDecimalVelocityDirection());
 
 		PlanarTracker z = new PlanarTracker("z", Vector2.zero, 3);
+		Assert.Equal(Vector2.zero, z.getAverageVelocity());
 		z.update(new Vector2(4, 0));
 		z.update(new Vector2(40, 36));
 		Assert.Equal(new Vector2(1, 0), z.getMostProminantPositionDirection());
