@@ -159,7 +159,6 @@ namespace UnityEngine
 			if (waitFor is WWW) return ((WWW)waitFor).isDone;
 			if (waitFor is AsyncOperation) return ((AsyncOperation)waitFor).isDone;
 			if (waitFor is AssetBundleRequest) return ((AssetBundleRequest)waitFor).isDone;
-			if (waitFor is Coroutine) return ((Coroutine)waitFor).done;
 			return true;
 		}
 
@@ -256,12 +255,11 @@ namespace UnityEngine
 
 	public enum KeyCode { None, Backspace, Return, Pause, Escape, Space, A, D, S, W, UpArrow, DownArrow, RightArrow, LeftArrow, RightShift, LeftShift }
 
-	// The host sets the mouse, keys, clicks and typed text; key presses, clicks and typed text last one
-	// frame, held keys until released.
+	// The host sets the mouse, keys, clicks and typed text; clicks and typed text last one frame, held
+	// keys until released.
 	public static class Input
 	{
 		static HashSet<KeyCode> held = new HashSet<KeyCode>();
-		static HashSet<KeyCode> down = new HashSet<KeyCode>();
 		internal static bool clicked;
 		internal static string typed = "";
 
@@ -269,16 +267,14 @@ namespace UnityEngine
 		public static Vector3 mousePosition { get; set; }
 		public static bool anyKey { get { return held.Count > 0; } }
 		public static bool GetKey(KeyCode key) { return held.Contains(key); }
-		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
 
-		public static void PressKey(KeyCode key) { held.Add(key); down.Add(key); }
+		public static void PressKey(KeyCode key) { held.Add(key); }
 		public static void ReleaseKey(KeyCode key) { held.Remove(key); }
 		public static void Click(Vector3 position) { mousePosition = position; clicked = true; }
 		public static void Type(string text) { typed += text; }
 
 		internal static void EndFrame()
 		{
-			down.Clear();
 			clicked = false;
 			typed = "";
 		}

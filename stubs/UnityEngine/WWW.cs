@@ -12,26 +12,23 @@ namespace UnityEngine
 
 	public class WWW
 	{
-		public string url;
 		public string text = "";
 		public byte[] bytes = new byte[0];
-		public string error;
 		public ThreadPriority threadPriority = ThreadPriority.Normal;
 		public bool isDone { get { return true; } }
 		public float progress { get { return 1; } }
 
 		public WWW(string url)
 		{
-			this.url = url;
 			string path = url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? url.Substring(7) : url;
 			try
 			{
 				bytes = File.ReadAllBytes(path);
 				text = new StreamReader(new MemoryStream(bytes)).ReadToEnd();
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
-				error = e.Message;
+				// A file that cannot be read leaves the text empty.
 			}
 		}
 
