@@ -8,7 +8,7 @@ public class BootTests : GameTest
 	[Fact]
 	public void BootCompleteEventShowsTheDeclaredScreenAndItsLabelIsDrawn()
 	{
-		TestGame game = Boot(
+		Boot(
 			string.Format(ScreenFacadeXml, "<menu type=\"TestScreen\"><title type=\"TorroNor.TextFieldSuperclass\" rect=\"10,20,200,30\" labelText=\"Hello\"/></menu>"),
 			"<events><Boot><bootComplete target=\"facades.screenFacade\" event=\"showScreen\" screen=\"menu\"/></Boot></events>");
 
@@ -42,7 +42,7 @@ public class BootTests : GameTest
 		Assert.NotNull(Drawn("Hallo"));
 	}
 
-	// J2: a web-player query without a config pair boots from the bundled xmls alone.
+	// A web-player query without a config pair boots from the bundled xmls alone.
 	[Fact]
 	public void WebPlayerQueryWithoutAConfigPairStillCompletesBoot()
 	{
@@ -52,7 +52,7 @@ public class BootTests : GameTest
 		Assert.NotNull(game.Facades.getItem("config.bundled"));
 	}
 
-	// J2: ?config=<xml> inline (split at the first '=' only), ?config=path fetched, or a path that
+	// ?config=<xml> inline (split at the first '=' only), ?config=path fetched, or a path that
 	// cannot be read; the bundled asset named "config" is skipped in each case, the other bundled
 	// xmls are not.
 	[Theory]

@@ -56,7 +56,7 @@ public class DataTests : GameTest
 		return "<config><initBundles>" + string.Concat(urls.Select(u => "<b value=\"" + u + "\"/>")) + "</initBundles></config>";
 	}
 
-	// J3
+	// Asset bundles at boot and after it, and additional assets
 	[Fact]
 	public void InitBundlesLoadInOrderMergingXmlAndStoringAssetsWhileProgressAdvances()
 	{
@@ -128,7 +128,7 @@ public class DataTests : GameTest
 		Assert.Same(tex, tree.Value.GetValue<Texture>());
 	}
 
-	// J4
+	// Trusted domains in release builds
 	[Fact]
 	public void ReleaseBuildDestroysTheGameWhenABundleUrlIsOffTheTrustedList()
 	{
@@ -172,7 +172,7 @@ public class DataTests : GameTest
 		Assert.False(Trusted("http://evil.net/?example.com", false, "example.com"));
 	}
 
-	// J5
+	// XML loading: attributes, placeholders and overlays
 	[Fact]
 	public void XmlAttributesMakeTypedItemsAndPlaceholdersResolveAgainstEarlierXmls()
 	{
@@ -214,7 +214,7 @@ public class DataTests : GameTest
 		Assert.Contains("Cannot find source path for overlay 'nowhere'", log);
 	}
 
-	// J6
+	// TreeItem paths: creation, removal, cloning and reordering by use
 	[Fact]
 	public void TreeLookupsCreateRemoveCloneAndReorderByUse()
 	{
@@ -244,7 +244,7 @@ public class DataTests : GameTest
 		Assert.Equal("fixed(a,b)", Item("config.fixed").getSerial());
 	}
 
-	// J7
+	// Typed values and conversions
 	[Fact]
 	public void TypedValuesRetrieveAGameItemByNameAndResourcesLoadOnDemand()
 	{
@@ -319,7 +319,7 @@ public class DataTests : GameTest
 		Assert.Null(v.GetValue<DataWeapon>());
 	}
 
-	// J8
+	// Events and the event hook
 	[Fact]
 	public void EventsReachTreeItemsNamedMethodsAndGameItemsAndTheHookSeesThem()
 	{
@@ -344,7 +344,7 @@ public class DataTests : GameTest
 		Assert.Contains("target \"events.Nope\" not found", log);
 	}
 
-	// J9
+	// Per-frame update methods
 	[Fact]
 	public void UpdateMethodsRunOncePerFrameAfterBootUntilCleared()
 	{
@@ -361,7 +361,7 @@ public class DataTests : GameTest
 		Assert.Equal(3, sink.ticks);
 	}
 
-	// J10
+	// Saving: on quit to PlayerPrefs, and save rules for files
 	const string SaveEvents = "<save><pre target=\"facades.sink\" event=\"pre\" location=\"{0}\" root=\"\"/><post target=\"facades.sink\" event=\"post\"/></save>";
 
 	static void SetSaveEvents()
@@ -413,7 +413,7 @@ public class DataTests : GameTest
 		Assert.Contains("Xml 'nosuch' not found in Kickstart xmls", log);
 	}
 
-	// J11
+	// The facade registry
 	[Fact]
 	public void FacadeRegistryKeepsOneInstancePerTypeAndMatchesSubclasses()
 	{

@@ -100,7 +100,7 @@ public class SceneTests : GameTest
 		return Scenes.getMainCamera().transform.FindChild("Primary Music Source").GetComponent<AudioSource>();
 	}
 
-	// J24
+	// AudioFacade
 	[Fact]
 	public void MusicAndEffectEventsPlayThroughTheMainCamera()
 	{
@@ -186,7 +186,7 @@ public class SceneTests : GameTest
 		Assert.Equal(1, AudioListener.volume);
 	}
 
-	// J25
+	// Scene changes and transitions
 	[Fact]
 	public void ChangeSceneEventLoadsTheLevelAndSendsItsSceneLoadedEvent()
 	{
@@ -247,7 +247,7 @@ public class SceneTests : GameTest
 		Assert.Contains("[Warning] AudioFacade: Main Camera was null.", log);
 	}
 
-	// J26
+	// Parsable objects, game items and scene events
 	[Fact]
 	public void ParsableObjectsGetTheirPrefixedGameItemOrAPlainOne()
 	{
@@ -298,7 +298,7 @@ public class SceneTests : GameTest
 		Assert.Equal(new[] { "all", "given" }, crate.heard);
 	}
 
-	// J27
+	// Game item lookups
 	[Fact]
 	public void RetrieveInstanceFindsRegisteredItemsAndChildSearchIsDepthFirst()
 	{
@@ -323,7 +323,7 @@ public class SceneTests : GameTest
 		Assert.Equal(new[] { "wheel_front", "wheel_nut", "back_wheel" }, GameItem.findAllChildrenWhosNameIncludes(car, "wheel").Select(g => g.name));
 	}
 
-	// J28
+	// TreeItemToMono
 	[Fact]
 	public void TreeItemToMonoAddsTheScriptAndSetsElementsButNotAttributes()
 	{
@@ -352,7 +352,7 @@ public class SceneTests : GameTest
 		Assert.Contains("[Warning] MonoBehavior script [NoSuchScript] does not exist", log);
 	}
 
-	// J29
+	// KickStart.createObject
 	[Fact]
 	public void CreateObjectInstantiatesACopyWithItsComponentsAndChildren()
 	{
@@ -375,7 +375,7 @@ public class SceneTests : GameTest
 		Assert.NotSame(lid.transform, copy.transform.FindChild("Lid"));
 	}
 
-	// J30
+	// Controls: command callbacks
 	[Fact]
 	public void CommandCallbackRunsOnKeyReleaseAndNotAfterRemoval()
 	{
@@ -404,7 +404,7 @@ public class SceneTests : GameTest
 		Assert.Equal(1, calls);
 	}
 
-	// J31
+	// PlanarTracker
 	[Fact]
 	public void PlanarTrackerAveragesRecentStepsAndAppliesItsThresholds()
 	{
@@ -439,7 +439,7 @@ public class SceneTests : GameTest
 		Assert.Equal(new Vector2(20, 18), z.getAverageVelocity());
 	}
 
-	// J32
+	// SafeMemory
 	[Fact]
 	public void SafeMemoryAddsToStoredValuesWhateverTheCulture()
 	{
@@ -459,11 +459,11 @@ public class SceneTests : GameTest
 		finally { CultureInfo.CurrentCulture = old; }
 	}
 
-	// J33
+	// Web service sign-in
 	[Fact]
 	public void BootSignsInThroughTheWebServiceAndEachOutcomeCallsItsCallback()
 	{
-		TestGame g = Boot("<facades><screenFacade type=\"TorroNor.ScreenFacade\"/><webServiceFacade type=\"TorroNor.WebServiceFacade\"/></facades>");
+		Boot("<facades><screenFacade type=\"TorroNor.ScreenFacade\"/><webServiceFacade type=\"TorroNor.WebServiceFacade\"/></facades>");
 		WebServiceFacade ws = Facades<WebServiceFacade>.Instance;
 		Assert.False(ws.IsSignedIn);
 
@@ -476,7 +476,7 @@ public class SceneTests : GameTest
 		Assert.Equal("in fail ", got);
 	}
 
-	// J34
+	// MovieTextureQuad
 	[Fact]
 	public void MovieTextureQuadBuildsItsQuadMeshOnAwake()
 	{
@@ -489,7 +489,7 @@ public class SceneTests : GameTest
 		Assert.Equal(m.uv, m.uv2);
 	}
 
-	// J35
+	// ScrollBarSuperclass
 	[Fact]
 	public void ScrollBarIsDrawnInsideItsGroupWhereverItIsMoved()
 	{

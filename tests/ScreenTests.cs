@@ -65,7 +65,7 @@ public class ScreenTests : GameTest
 	}
 
 
-	// J12
+	// ScreenFacade: screen events, unknown screens, default skin and cursor
 	[Fact]
 	public void ScreenEventsShowHideHideAllResizeAndPassOthersOnlyToVisibleScreens()
 	{
@@ -133,7 +133,7 @@ public class ScreenTests : GameTest
 		Assert.DoesNotContain(Engine.DrawList, x => x.texture == "cur");
 	}
 
-	// J13
+	// Screens: localised labels, display order and the action key
 	[Fact]
 	public void ScreenLocalisesLabelsUnderItsScreenNameAndDrawsChildrenByDisplayIndex()
 	{
@@ -174,7 +174,7 @@ public class ScreenTests : GameTest
 		Assert.Single(s.pressed);
 	}
 
-	// J13 getButtonOver, J14 nesting, resize and absolute position, J15 press without callback
+	// getButtonOver, nesting, resize and absolute position, press without callback
 	[Fact]
 	public void NestedButtonIsFoundAndClickedAtItsAbsolutePositionAndLockedOrHiddenOnesAreNot()
 	{
@@ -199,7 +199,7 @@ public class ScreenTests : GameTest
 		Assert.Null(Sf.getButtonOver());
 	}
 
-	// J14
+	// DisplayObject: moves, fades and group emphasis
 	[Fact]
 	public void MoveAndFadeReachTheirTargetsOverTimeThenCallBackOnce()
 	{
@@ -238,7 +238,7 @@ public class ScreenTests : GameTest
 		Assert.Equal(new[] { "Group" }, Kinds());
 	}
 
-	// J15
+	// ButtonSuperclass
 	[Fact]
 	public void ButtonClickReachesItsCallbackAndPlaysItsPressSound()
 	{
@@ -307,7 +307,7 @@ public class ScreenTests : GameTest
 		Assert.Equal(3, widths.Distinct().Count());
 	}
 
-	// J16
+	// TextFieldSuperclass
 	[Fact]
 	public void LabelDrawsInItsStyleAtItsOwnAlphaAndRestoresTheGuiAlpha()
 	{
@@ -326,7 +326,7 @@ public class ScreenTests : GameTest
 		Assert.Same(late, GUI.skin);
 	}
 
-	// J17
+	// InputTextFieldSuperclass
 	[Fact]
 	public void InputFieldClearsItsPlaceholderOnFocusAndTakesTypedText()
 	{
@@ -371,7 +371,7 @@ public class ScreenTests : GameTest
 		Assert.Equal("Label", Drawn("12x").kind);
 	}
 
-	// J18
+	// ComboBoxSuperclass
 	[Fact]
 	public void ComboBoxHeaderOpensTheListAndAnItemClickSelectsCallsBackAndCloses()
 	{
@@ -404,7 +404,7 @@ public class ScreenTests : GameTest
 		Assert.Equal(1, picked);
 	}
 
-	// J19
+	// AnimatedComponentGroup
 	[Fact]
 	public void SpriteAnimationPlaysIntroThenLoopsThenOutroWithCallbacks()
 	{
@@ -475,7 +475,7 @@ public class ScreenTests : GameTest
 		Assert.Contains("Divide by zero prevented", Logged(() => a.goToAndPlay(Anim.INTRO, 1)));
 	}
 
-	// J20
+	// MovieComponentGroup
 	[Fact]
 	public void MovieGroupPlaysIntroThenLoopsThenOutroWithCallbacks()
 	{
@@ -534,7 +534,7 @@ public class ScreenTests : GameTest
 		Assert.Empty(Engine.DrawList);
 	}
 
-	// J21
+	// ComponentGroup.setImage
 	[Fact]
 	public void ImageGroupDrawsItsTextureFillingTheBoxWithItsChildrenInside()
 	{
@@ -552,7 +552,7 @@ public class ScreenTests : GameTest
 		Assert.Equal(new Rect(25, 35, 50, 10), Drawn("L").rect);
 	}
 
-	// J22
+	// GuiHelper lines
 	[Fact]
 	public void ColourLineIsOneStretchedTextureRotatedToItsAngleAndTheRotationIsUndone()
 	{
@@ -583,7 +583,7 @@ public class ScreenTests : GameTest
 			Engine.DrawList.Select(d => d.rect));
 	}
 
-	// J23
+	// Rect interpolation
 	[Fact]
 	public void RectLerpsInterpolateEveryFieldAndClampTheRatio()
 	{
