@@ -137,11 +137,11 @@ namespace TorroNor
         //   index:
         //     Where to insert the new item.
         //
-        //   kind:
+        //   item:
         //     What the new item is.
-        protected override void InsertItem(int index, TItem kind)
+        protected override void InsertItem(int index, TItem item)
         {
-            base.InsertItem(index, kind);
+            base.InsertItem(index, item);
         }
 
         //
@@ -153,11 +153,11 @@ namespace TorroNor
         //   index:
         //     What index is being overwritten.
         //
-        //   kind:
+        //   item:
         //     What is replacing the currently existing item.
-        protected override void SetItem(int index, TItem kind)
+        protected override void SetItem(int index, TItem item)
         {
-            base.SetItem(index, kind);
+            base.SetItem(index, item);
         }
 
 

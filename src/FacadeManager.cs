@@ -118,7 +118,7 @@ namespace TorroNor
 	            item.dispatchEvent( preSaveEvent );
 	        }
 
-	        XmlData.saveTreeItemAsXML( FacadeManager.Instance as TreeItem, XmlOverlayType.Override, path, root );
+	        XmlData.saveTreeItemAsXML( FacadeManager.Instance, XmlOverlayType.Override, path, root );
 
 	        foreach( TreeItem item in saveTreeItems )
 	        {

@@ -562,10 +562,10 @@ namespace TorroNor
 		
 		protected void traceSaveXMLFromPath(string path)
 		{
-			TreeItem savePath = facadeManager.getItem( path );
+			TreeItem itemToSave = facadeManager.getItem( path );
 			// Logs the subtree at path as XML, or the whole facade tree when the path is not
 			// found.
-			XmlDocument theXML = savePath == null ? facadeManager.createSaveXML("Save") : savePath.createSaveXML("Save");
+			XmlDocument theXML = itemToSave == null ? facadeManager.createSaveXML("Save") : itemToSave.createSaveXML("Save");
 
 				
 			StringWriter stringWriter = new StringWriter();

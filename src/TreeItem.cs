@@ -507,25 +507,25 @@ namespace TorroNor{
 		/*------------------------------------------------------------------------------*/
 		private void mergeItems( LinkedList<TreeItem> newChildItems, TreeItem existingItem ){
 			// first merge any grandchildren
-			LinkedListNode<TreeItem> childInNewItemsList = existingItem._items.Last;
-			while( childInNewItemsList != null ){
+			LinkedListNode<TreeItem> childInExistingItems = existingItem._items.Last;
+			while( childInExistingItems != null ){
 
-				LinkedListNode<TreeItem> matchingChildInExistingItems = newChildItems.Last;
-				while( matchingChildInExistingItems != null ){
-					if ( matchingChildInExistingItems.Value.IdEquals( childInNewItemsList.Value._id) ){
+				LinkedListNode<TreeItem> matchingChildInNewItems = newChildItems.Last;
+				while( matchingChildInNewItems != null ){
+					if ( matchingChildInNewItems.Value.IdEquals( childInExistingItems.Value._id) ){
 
 						// got one. merge and remove from list of items to merge
-						mergeItems( matchingChildInExistingItems.Value._items, childInNewItemsList.Value );
+						mergeItems( matchingChildInNewItems.Value._items, childInExistingItems.Value );
 						
-						LinkedListNode<TreeItem> previous = matchingChildInExistingItems.Previous;
-						newChildItems.Remove( matchingChildInExistingItems );
-						matchingChildInExistingItems = previous;
+						LinkedListNode<TreeItem> previous = matchingChildInNewItems.Previous;
+						newChildItems.Remove( matchingChildInNewItems );
+						matchingChildInNewItems = previous;
 					}else{
-						matchingChildInExistingItems = matchingChildInExistingItems.Previous;
+						matchingChildInNewItems = matchingChildInNewItems.Previous;
 					}
 				}
 				
-				childInNewItemsList = childInNewItemsList.Previous;
+				childInExistingItems = childInExistingItems.Previous;
 			}
 			
 			// add the remaining new items (with children) as they are new

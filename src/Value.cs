@@ -296,7 +296,7 @@ namespace TorroNor
 			{
 				switch(type)
 				{
-				case EType.Bool: 		return _bool ? (_bool ? 1 : 0) : 0;
+				case EType.Bool: 		return _bool ? 1 : 0;
 				case EType.Int: 		return _int;
 				case EType.Float: 		return Mathf.FloorToInt( _float );
 				case EType.TreeItem: 	return _treeItem == null ? 0 : _treeItem.IdHash;
@@ -337,7 +337,7 @@ namespace TorroNor
 			{
 				switch(type)
 				{
-				case EType.Bool: 		return _bool ? (_bool ? 1 : 0) : 0;
+				case EType.Bool: 		return _bool ? 1 : 0;
 				case EType.Int: 		return (float)_int;
 				case EType.Float: 		return _float;
 				case EType.TreeItem: 	return _treeItem == null ? 0 : _treeItem.IdHash;
@@ -373,8 +373,8 @@ namespace TorroNor
 			{
 				switch(type)
 				{
-					case EType.String:		TreeItem owner = _owner.RootParent;
-											TreeItem t = owner.getItem( _string );
+					case EType.String:		TreeItem root = _owner.RootParent;
+											TreeItem t = root.getItem( _string );
 											if(requestedType == typeof(TreeItem) || requestedType == typeof(object))
 											{
 												requestedType = typeof(TreeItem);

@@ -287,7 +287,6 @@ namespace TorroNor
 				//default for config.xml etc....
 				bool hasBeenSaved = false;
 				TextAsset[] xmls = FacadeManager.kickStart.xmls;
-				ASCIIEncoding encoding = new ASCIIEncoding();
 				foreach(TextAsset xml in xmls) {
 					if (xmlName == xml.name) {
 						Debug.Log ("Saving " + xmlName);
@@ -327,14 +326,14 @@ namespace TorroNor
 		public void overlayTreeItem (TreeItem overlay) {
 			string overlayType = overlay.getItem("overlayType").Value.String;
 			string path = overlay.getItem("path").Value.String;
-			TreeItem source = path.Length == 0 ? FacadeManager.Instance as TreeItem : FacadeManager.Instance.getItem(path);
+			TreeItem source = path.Length == 0 ? FacadeManager.Instance : FacadeManager.Instance.getItem(path);
 			
 			if(source == null){
 				Debug.LogError("Cannot find source path for overlay '"+path+"'");
 				return;
 			}
 			
-			TreeItem overlayParent = overlay.parent as TreeItem;
+			TreeItem overlayParent = overlay.parent;
 		
 			if (overlayType == "override") {
 				//override basically over-writes each item from the overrider to all matching across sources
@@ -506,10 +505,10 @@ namespace TorroNor
 					TreeItem item = FacadeManager.Instance.getItem (replacetext);
 					
 					if (item != null) {
-						string obj = item.Value.String;
+						string replacement = item.Value.String;
 						// Replace rewrites every occurrence of the token at once.
-						baseString = baseString.Replace (substring, obj);
-						if (obj.Length == 0)
+						baseString = baseString.Replace (substring, replacement);
+						if (replacement.Length == 0)
 							fromIndex--; // the next token now starts where this one did
 					} else {
 						Debug.Log ("NOT FOUND: " + replacetext);
