@@ -22,7 +22,7 @@ namespace TorroNor {
 			// Shifts local z by a random 0 to 0.1 units.
 			holderPos.z += Random.value * 0.1f;
 			audioClipHolder.transform.localPosition = holderPos;
-			audioSource = audioClipHolder.AddComponent<AudioSource>() as AudioSource;
+			audioSource = audioClipHolder.AddComponent<AudioSource>();
 			audioSource.clip = clipToPlay;
 			audioSource.loop = doLoop;
 			audioSource.Play();

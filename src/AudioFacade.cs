@@ -385,9 +385,9 @@ namespace TorroNor {
 		public void PlayMusic( TreeItem playEvent ) {
 			
 			// Do nothing if trees are already playing
-			TreeItem playingTree = playEvent.getItem( "game" );
-			if( playingTree == null
-			|| playingTree.Value.Bool == false ) {
+			TreeItem gameFlagItem = playEvent.getItem( "game" );
+			if( gameFlagItem == null
+			|| gameFlagItem.Value.Bool == false ) {
 				PlayMusic( playEvent.getItem( "musicName" ).Value.String );
 			}
 		}
@@ -509,10 +509,10 @@ namespace TorroNor {
 			if( clipToPlay == null )
 				return;
 			
-			AudioClipSource clip2Source = new AudioClipSource( primaryAudioSource.gameObject, clipToPlay, doLoop );
+			AudioClipSource secondaryClipSource = new AudioClipSource( primaryAudioSource.gameObject, clipToPlay, doLoop );
 			
 			// Add clip to secondary list
-			secondaryClips.Add( clip2Source );
+			secondaryClips.Add( secondaryClipSource );
 			
 		}
 		

@@ -233,7 +233,7 @@ public class GameSceneFacade : TreeItem
 	
 	public override void receiveEvent(TreeItem treeItem){
 		TreeItem eventName = treeItem.getItem("event");
-		String s = eventName.Value.String;
+		String eventString = eventName.Value.String;
 		
 		TreeItem gameItemName = treeItem.getItem("gameItem");
 		// Events addressed to a registered object are forwarded and never reach the scene-change
@@ -249,7 +249,7 @@ public class GameSceneFacade : TreeItem
 				return;
 			}
 		}
-		switch (s){
+		switch (eventString){
 			case "changeScene":
 				if (isLocked)
 					return;

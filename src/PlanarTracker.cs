@@ -64,16 +64,16 @@ namespace TorroNor
 		/// </summary>
 		public Vector2 getAverageVelocity()
 		{
-			Vector2 currentVel = Vector2.zero;
+			Vector2 velocitySum = Vector2.zero;
 		
 			Vector2 lastPos = previousPos.Peek(); // The first entry adds a zero step
 			foreach( Vector2 pos in previousPos  )
 			{
-				currentVel = currentVel + (pos - lastPos);
+				velocitySum = velocitySum + (pos - lastPos);
 				lastPos = pos;
 			}
 			
-			return previousPos.Count > 1 ? currentVel / (previousPos.Count-1) : currentVel; // Number of differences is one less than the number of entries; none before the first update
+			return previousPos.Count > 1 ? velocitySum / (previousPos.Count-1) : velocitySum; // Number of differences is one less than the number of entries; none before the first update
 		}
 		
 		public Vector2 getDistanceFromStart()
@@ -107,7 +107,7 @@ namespace TorroNor
 			
 			if ( Mathf.Abs(direction.x) <= threshold && Mathf.Abs(direction.y) <= threshold) // Not enough movement
 			{
-				return new Vector2(0,0);
+				return Vector2.zero;
 			}	
 			
 			// Flatten the vector to just -1, 0 or 1 in the most important axis [to allow us to match up to API that only allows -1,0,1 clamped movement
