@@ -103,19 +103,19 @@ namespace TorroNor{
 			// attributes.
 			foreach (TreeItem animState in items){
 				if (!animState.isAttribute){
-					TreeItem rect = animState.getItem("stripRect");
-					TreeItem guiStyleName = animState.getItem("stripGuiStyleName");
-					TreeItem numFrames = animState.getItem("numFrames");
-					if (rect != null && guiStyleName != null && numFrames != null){
+					TreeItem stripRectItem = animState.getItem("stripRect");
+					TreeItem stripGuiStyleNameItem = animState.getItem("stripGuiStyleName");
+					TreeItem numFramesItem = animState.getItem("numFrames");
+					if (stripRectItem != null && stripGuiStyleNameItem != null && numFramesItem != null){
 						switch (animState.getId()){
 							case "Intro":
-							addAnimation(EAnimationState.INTRO, rect.Value.Rect, guiStyleName.Value.String, numFrames.Value.Int);
+							addAnimation(EAnimationState.INTRO, stripRectItem.Value.Rect, stripGuiStyleNameItem.Value.String, numFramesItem.Value.Int);
 							break;
 							case "MainLoop":
-							addAnimation(EAnimationState.MAIN_LOOP, rect.Value.Rect, guiStyleName.Value.String, numFrames.Value.Int);
+							addAnimation(EAnimationState.MAIN_LOOP, stripRectItem.Value.Rect, stripGuiStyleNameItem.Value.String, numFramesItem.Value.Int);
 							break;
 							case "Outro":
-							addAnimation(EAnimationState.OUTRO, rect.Value.Rect, guiStyleName.Value.String, numFrames.Value.Int);
+							addAnimation(EAnimationState.OUTRO, stripRectItem.Value.Rect, stripGuiStyleNameItem.Value.String, numFramesItem.Value.Int);
 							break;
 							default:
 							break;
@@ -413,9 +413,9 @@ namespace TorroNor{
 			
 			if (gSkin == null){
 				if (skinPath.Length > 0){
-					TreeItem texture = FacadeManager.Instance.getItem(skinPath);
-					if (texture != null)
-						gSkin = texture.Value.GUISkin;
+					TreeItem skinItem = FacadeManager.Instance.getItem(skinPath);
+					if (skinItem != null)
+						gSkin = skinItem.Value.GUISkin;
 				}else
 					gSkin = GUI.skin;
 				

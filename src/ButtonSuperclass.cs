@@ -16,7 +16,7 @@ namespace TorroNor
 		//for emphasizing buttons
 		//phase of the emphasis pulse
 		#region emphasis
-		float emphasisPulsarDegrees = 0;
+		float emphasisPulsePhase = 0;
 		static float pulseSpeed = 0.125f;
 		static float pulseVariance = 0.15f;
 		public bool hasEmphasis { get { return hasAddedEmphasis; } }
@@ -173,12 +173,11 @@ namespace TorroNor
 
 			if( hasAddedEmphasis )
 			{
-				float emphasisMultiplier = 1.0f + ( pulseVariance / 2.0f ) + ( pulseVariance / 2.0f * Mathf.Sin( emphasisPulsarDegrees ) );
+				float emphasisMultiplier = 1.0f + ( pulseVariance / 2.0f ) + ( pulseVariance / 2.0f * Mathf.Sin( emphasisPulsePhase ) );
 				Rect originalPosition = containingBox;
 				Vector2 stretchedSize = new Vector2( originalPosition.width * emphasisMultiplier, containingBox.height * emphasisMultiplier );
-				Rect stretchedPosition = containingBox;
 
-				Rect emphasizeBox = new Rect( stretchedPosition.x - stretchedSize.x * ( emphasisMultiplier - 1.0f ) / 2, containingBox.y - stretchedSize.y * ( emphasisMultiplier - 1.0f ) / 2, stretchedSize.x, stretchedSize.y );
+				Rect emphasizeBox = new Rect( originalPosition.x - stretchedSize.x * ( emphasisMultiplier - 1.0f ) / 2, containingBox.y - stretchedSize.y * ( emphasisMultiplier - 1.0f ) / 2, stretchedSize.x, stretchedSize.y );
 				GUI.Label( emphasizeBox, "", "emphasisStyle" );
 			}
 			GUI.BeginGroup( containingBox );
@@ -191,7 +190,7 @@ namespace TorroNor
 			else
 			{
 				GUI.SetNextControlName( name );
-				if( GUI.Button( buttonRect, labelText, doForceNormal ? forceNormalStyle : ( doForceOver ? ( forceOverStyle ) : ( ( object )defaultStyle == null ? buttonSkin.button : defaultStyle ) ) ) )
+				if( GUI.Button( buttonRect, labelText, doForceNormal ? forceNormalStyle : ( doForceOver ? ( forceOverStyle ) : ( defaultStyle == null ? buttonSkin.button : defaultStyle ) ) ) )
 				{
 					buttonPressed();
 				}
@@ -226,7 +225,7 @@ namespace TorroNor
 			//emphasizing the button - advance the pulse
 			if( hasAddedEmphasis )
 			{
-				emphasisPulsarDegrees += pulseSpeed;
+				emphasisPulsePhase += pulseSpeed;
 			}
 
 			base.update();

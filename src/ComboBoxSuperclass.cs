@@ -26,7 +26,7 @@ namespace TorroNor{
 		GUIStyle activeButtonStyle;
 		GUIStyle boxStyle;
 		GUIStyle listItemStyle;
-		GUIStyle scrollBarStyleStyle;
+		GUIStyle scrollBarStyle;
 		
 		Vector2 scrollPosition = Vector2.zero;
 		string[] content;
@@ -95,7 +95,7 @@ namespace TorroNor{
 		void fetchStyles(GUISkin gSkin){
 			activeButtonStyle = null;
 			boxStyle = null;
-			scrollBarStyleStyle = null;
+			scrollBarStyle = null;
 			listItemStyle = null;
 			lockedStyle = null;
 			// Fetch styles
@@ -106,8 +106,8 @@ namespace TorroNor{
 				if((boxStyle == null) && (boxStyleName.Length != 0) && (customStyle.name == boxStyleName)){
 					boxStyle = customStyle;
 				}
-				if((scrollBarStyleStyle == null) && (scrollBarStyleName.Length != 0) && (customStyle.name == scrollBarStyleName)){
-					scrollBarStyleStyle = customStyle;
+				if((scrollBarStyle == null) && (scrollBarStyleName.Length != 0) && (customStyle.name == scrollBarStyleName)){
+					scrollBarStyle = customStyle;
 				}
 				
 				if((listItemStyle == null) && (listItemStyleName.Length != 0) && (customStyle.name == listItemStyleName)){

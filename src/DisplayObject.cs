@@ -456,7 +456,6 @@ namespace TorroNor{
 			absPos = new Vector2(absPos.x + containingBox.x,absPos.y + containingBox.y);
 
 			// Check children
-			ButtonSuperclass buttonToPress;
 			Rect buttonRect;
 			foreach(DisplayObject child in displayChildren){
 				if(child.isVisible){
@@ -467,16 +466,14 @@ namespace TorroNor{
                         buttonRect = new Rect(absPos.x + button.containingBox.x, absPos.y + button.containingBox.y, button.containingBox.width, button.containingBox.height);
                         if (buttonRect.Contains(mousePos))
                         {
-                            buttonToPress = button;
-                            return buttonToPress;
+                            return button;
                         }
                     }
                     else
                     {
                         button = child.getButtonOver(absPos, mousePos);
                         if (button != null){
-                            buttonToPress = button;
-                            return buttonToPress;
+                            return button;
                         }
                     }
 

@@ -103,11 +103,11 @@ namespace TorroNor {
 	        // cut off at the line's end; tile positions are relative to the group.
 	        GUI.BeginGroup(rect);
 	        {
-	            int textureWidth = Mathf.RoundToInt(rect.width);
-	            int textureHeight = Mathf.RoundToInt(rect.height);
+	            int lineWidth = Mathf.RoundToInt(rect.width);
+	            int lineHeight = Mathf.RoundToInt(rect.height);
 	 
-	            for (int y = 0; y < textureHeight; y += texture.height) {
-	                for (int x = 0; x < textureWidth; x += texture.width) {
+	            for (int y = 0; y < lineHeight; y += texture.height) {
+	                for (int x = 0; x < lineWidth; x += texture.width) {
 	                    GUI.DrawTexture(new Rect(x, y, texture.width, texture.height), texture);
 	                }
 	            }

@@ -97,8 +97,8 @@ namespace TorroNor{
 			
 			if (gSkin == null){
 				if (skinPath.Length > 0){
-					TreeItem texture = FacadeManager.Instance.getItem(skinPath);
-					if (texture != null)
+					TreeItem skinItem = FacadeManager.Instance.getItem(skinPath);
+					if (skinItem != null)
 						gSkin = FacadeManager.Instance.getItem(skinPath).Value.GUISkin;
 				}
 				if (gSkin == null){

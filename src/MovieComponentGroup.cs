@@ -271,7 +271,7 @@ namespace TorroNor
 			// current phase's movie frame fills the group.
 			if ( currentState == EMovieState.NOT_PLAYING)
 			{
-				GUI.BeginGroup(containingBox, " ", (GUIStyle)guiStyleName);
+				GUI.BeginGroup(containingBox, " ", guiStyleName);
 			}
 			else
 			{

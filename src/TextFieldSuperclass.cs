@@ -57,7 +57,7 @@ namespace TorroNor
 			
 			GUI.SetNextControlName(name);
 			
-			GUI.Label(containingBox, this._labelText, (GUIStyle) guiStyleName);
+			GUI.Label(containingBox, this._labelText, guiStyleName);
 			
 			if (currentAlpha != c.a ) setGUIAlpha(c.a); // Restore the GUI alpha after drawing this item
 		}
